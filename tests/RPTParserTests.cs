@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using System.Linq;
+using log4net.Appender;
+using log4net.Config;
+using log4net.Core;
+using ScriptModule.ScriptErrors;
+using Xunit;
+
+namespace Tests
+{
+    public class RPTParserTests
+    {
+        /// <summary>Where RPTParser looks for the game's report file.</summary>
+        public static string ReportFile
+        {
+            get
+            {
+                string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                Directory.CreateDirectory(folder);
+                return folder + "\\ArmA\\arma.RPT";
+            }
+        }
+
+        [Fact]
+        public void ErrorEntriesBecomeScriptErrorsAndAreLogged()
+        {
+            File.AppendAllText(ReportFile, "Earlier entry that the monitor skips\n");
+            MemoryAppender log = new MemoryAppender();
+            string repository = Guid.NewGuid().ToString();
+            BasicConfigurator.Configure(log4net.LogManager.CreateRepository(repository), log);
+
+            global::RPTParser.RPTParser parser = new global::RPTParser.RPTParser();
+            parser.Logger = log4net.LogManager.GetLogger(repository, "RPT");
+            parser.UpdateFrequency = 50;
+            parser.Begin();
+            try
+            {
+                Wait.Until(() => parser.Monitoring, "the monitor");
+                File.AppendAllText(ReportFile, "Error in expression <a/0|#|> Error position: <|#|> Error Zero divisor\n");
+                Wait.Until(() => parser.ScriptErrorCollection.Count == 1, "the first error");
+                File.AppendAllText(ReportFile, "Error in expression <b c|#|> Error position: <|#|c> Error Missing ;\n");
+                Wait.Until(() => parser.ScriptErrorCollection.Count == 2, "the second error");
+            }
+            finally
+            {
+                parser.ExitMonitor = true;
+            }
+
+            ZeroDivisor zero = Assert.IsType<ZeroDivisor>(parser.ScriptErrorCollection[0]);
+            Assert.Equal("a/0|#|", zero.Expression);
+            Assert.Equal("|#|", zero.Position);
+            Assert.Equal("Error Zero divisor", zero.Description);
+            MissingSymbol missing = Assert.IsType<MissingSymbol>(parser.ScriptErrorCollection[1]);
+            Assert.Equal(";", missing.Symbol);
+            Assert.Equal("b c|#|", missing.Expression);
+            Assert.Equal("|#|c", missing.Position);
+            Assert.Equal("Missing symbol ;", missing.Message);
+
+            LoggingEvent[] errors = log.GetEvents().Where(e => e.Level == Level.Error).ToArray();
+            Assert.Equal(2, errors.Length);
+            Assert.Contains("a/0|#|", errors[0].RenderedMessage);
+            Assert.Contains("Error Missing ;", errors[1].RenderedMessage);
+            Assert.DoesNotContain(log.GetEvents(), e => e.RenderedMessage.Contains("Earlier entry"));
+        }
+    }
+}
