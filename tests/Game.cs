@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+
+namespace Tests
+{
+    /// <summary>Runs the game stand-in (stubs/game) on a mission and keeps the codes it prints.</summary>
+    sealed class Game : IDisposable
+    {
+        public readonly string PipeName = "test" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        private readonly Process process;
+        private readonly List<string> codes = new List<string>();
+
+        public Game(params string[] Mission)
+        {
+            string mission = Path.GetTempFileName();
+            File.WriteAllLines(mission, Mission);
+            string game = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/game/game");
+            process = Process.Start(new ProcessStartInfo(game, PipeName + " " + mission)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                StandardOutputEncoding = Encoding.UTF8
+            });
+            process.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (codes) codes.Add(e.Data); };
+            process.BeginOutputReadLine();
+            Wait.Until(() => File.Exists("/tmp/scriptlink_" + PipeName), "the game's pipe");
+        }
+
+        public bool Received(string Code)
+        {
+            lock (codes)
+                return codes.Contains(Code);
+        }
+
+        public int Id
+        {
+            get { return process.Id; }
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited)
+                process.Kill();
+            process.WaitForExit();
+        }
+    }
+}
