@@ -33,6 +33,9 @@ namespace Tests
             Assert.Equal(new double[] { 1.5, 2 }, numbers.ParseNumberArray());
             Assert.Equal(ArmaArray.ArmaArrayType.Numbers, numbers.GetArrayArmaType());
 
+            Assert.Equal("[1.5, 2]", new ArmaGenericType(new double[] { 1.5, 2 }, ArmaGenericType.ArmaType.Array).GetData());
+            Assert.Equal(new[] { "a", "b" }, new ArmaArray(new[] { "a", "b" }).ParseStringArray());
+
             ArmaArray booleans = new ArmaArray(new bool[] { true, false });
             Assert.Equal("[true, false]", booleans.GetData());
             Assert.Equal(new bool[] { true, false }, booleans.ParseBooleanArray());

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using log4net.Appender;
@@ -33,6 +34,8 @@ namespace Tests
             global::RPTParser.RPTParser parser = new global::RPTParser.RPTParser();
             parser.Logger = log4net.LogManager.GetLogger(repository, "RPT");
             parser.UpdateFrequency = 50;
+            List<global::RPTParser.RPTParser.RPTParsedErrorEventArgs> raised = new List<global::RPTParser.RPTParser.RPTParsedErrorEventArgs>();
+            parser.RPTParsedErrorEvent += (sender, e) => raised.Add(e);
             parser.Begin();
             try
             {
@@ -56,6 +59,11 @@ namespace Tests
             Assert.Equal("b c|#|", missing.Expression);
             Assert.Equal("|#|c", missing.Position);
             Assert.Equal("Missing symbol ;", missing.Message);
+
+            Assert.Equal(2, raised.Count);
+            Assert.Equal("b c|#|", raised[1].Expression);
+            Assert.Equal("|#|c", raised[1].Position);
+            Assert.Equal("Error Missing ;", raised[1].Error);
 
             LoggingEvent[] errors = log.GetEvents().Where(e => e.Level == Level.Error).ToArray();
             Assert.Equal(2, errors.Length);

@@ -9,7 +9,7 @@ namespace Tests
         [Fact]
         public void ConnectsWritesReadsAndLoopsUntilTheGameExits()
         {
-            using (Game game = new Game("answer group player => B 1-1-A", "send [\"event\", \"mission_start\", []]"))
+            using (Game game = new Game("answer group player => B 1-1-A", "answer hint \"ééé\" => done", "send [\"event\", \"mission_start\", []]"))
             {
                 ScriptLink link = new ScriptLink();
                 List<string> messages = new List<string>();
@@ -20,6 +20,8 @@ namespace Tests
                 link.Connect(game.PipeName);
                 link.Write("group player");
                 Assert.Equal("B 1-1-A", link.ReadString(5000));
+                link.Write("hint \"ééé\"");
+                Assert.Equal("done", link.ReadString(5000));
 
                 link.StartMessageLoop();
                 Wait.Until(() => { lock (messages) return messages.Contains("[\"event\", \"mission_start\", []]"); }, "the game's message");

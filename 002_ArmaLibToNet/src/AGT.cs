@@ -106,8 +106,9 @@ namespace ArmaLibToNet
                 case ArmaType.Array:
                     System.Array a = (System.Array)Data;
                     string myStr = "[";
+                    // Items are written as ArmaArray writes them, e.g. [1.5, 2].
                     for (int i = 0; i < a.Length; i++)
-                        myStr = a.ToString();
+                        myStr += (i > 0 ? ", " : "") + Convert.ToString(a.GetValue(i), CultureInfo.InvariantCulture);
                     Raw = myStr + "]";
                     TypeThis = ArmaType.Array;
                     break;
@@ -469,15 +470,18 @@ namespace ArmaLibToNet
 
         public string[] ParseStringArray()
         {
-            // Trim removes only the outer spaces, so items after the first still start with a
-            // space.
             string s = Raw.Substring(1, Raw.Length - 2).Trim();
             string[] arr = s.Split(',');
             for (int i = 0; i < arr.Count(); i++)
+            {
+                // Each item is trimmed, since items after the first start with the space after
+                // the comma.
+                arr[i] = arr[i].Trim();
                 if (arr[i].Substring(0, 1) != "\"" && arr[i].Substring(arr[i].Length - 2, 1) != "\"")
                     throw new Exception(string.Format("This is not a string: {0}", arr[i]));
                 else
                     arr[i] = arr[i].Substring(1, (arr[i].Length - 2));
+            }
 
             return arr;
         }

@@ -506,12 +506,10 @@ namespace ArmaLibToNet
             if (!_IsConnected)
                 throw new Exception("Not connected!");
 
-            uint len = (uint)(Message.Length);
+            byte[] bytes = Encoding.UTF8.GetBytes(Message + "\0");
             byte[] bytesWritten = new byte[256];
-            // Writes Length + 1 bytes so the terminating NUL goes too. Length counts characters,
-            // not UTF-8 bytes, so non-ASCII text gives a count that does not match the encoded
-            // buffer.
-            Kernel32Exposure.WriteFile(pipe, Encoding.UTF8.GetBytes(Message), len + 1, bytesWritten, 0);
+            // The UTF-8 bytes of the message with its terminating NUL, counted in bytes.
+            Kernel32Exposure.WriteFile(pipe, bytes, (uint)bytes.Length, bytesWritten, 0);
             // Flushing waits until the server has read the data.
             Kernel32Exposure.FlushFileBuffers(pipe);
         }

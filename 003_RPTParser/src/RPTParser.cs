@@ -221,6 +221,7 @@ namespace RPTParser
 
 
                 AddException(Expression, Position, Description, DateTime.Now);
+                OnRPTParsedErrorEvent(new RPTParsedErrorEventArgs(Expression, Position, Description));
                 #endregion
             }
             else if (Data.Trim().Length > 12 && Data.Trim().Substring(0, 12) == "ErrorMessage")

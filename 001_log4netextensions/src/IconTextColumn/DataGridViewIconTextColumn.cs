@@ -131,27 +131,27 @@ namespace IconTextColumn {
             case StyledMessage.MessageTypeEnum.ALL:
                 // Icons load from files relative to the working directory on every paint, not from
                 // embedded resources; a missing file throws here.
-                img = System.Drawing.Image.FromFile("Icons\\information_bad.png");
+                img = System.Drawing.Image.FromFile("Icons/information_bad.png");
                 tooltiptext = "Debug: ";
                 break;
             case StyledMessage.MessageTypeEnum.DEBUG:
-                img = System.Drawing.Image.FromFile("Icons\\check.png");
+                img = System.Drawing.Image.FromFile("Icons/check.png");
                 tooltiptext = "Debug: ";
                 break;
             case StyledMessage.MessageTypeEnum.INFO:
-                img = System.Drawing.Image.FromFile("Icons\\information.png");
+                img = System.Drawing.Image.FromFile("Icons/information.png");
                 tooltiptext = "Info: ";
                 break;
             case StyledMessage.MessageTypeEnum.WARN:
-                img = System.Drawing.Image.FromFile("Icons\\warning.png");
+                img = System.Drawing.Image.FromFile("Icons/warning.png");
                 tooltiptext = "Warning: ";
                 break;
             case StyledMessage.MessageTypeEnum.ERROR:
-                img = System.Drawing.Image.FromFile("Icons\\error.png");
+                img = System.Drawing.Image.FromFile("Icons/error.png");
                 tooltiptext = "Error: ";
                 break;
             case StyledMessage.MessageTypeEnum.FATAL:
-                img = System.Drawing.Image.FromFile("Icons\\fatal.png");
+                img = System.Drawing.Image.FromFile("Icons/fatal.png");
                 tooltiptext = "Fatal: ";
                 break;
             // OFF draws no icon, and its tooltip prefix stays empty.

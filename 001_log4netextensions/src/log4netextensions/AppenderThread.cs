@@ -112,11 +112,13 @@ namespace log4netextensions {
                     AREWaitingThread.WaitOne();
 
                 } else {
+                    logEvplusColor lepc;
                     lock (logQueue) {
-                        // PutInrow runs inside the lock, so Enqueue callers wait while a row is
-                        // built and marshalled to the UI thread.
-                        PutInrow(logQueue.Dequeue());
+                        lepc = logQueue.Dequeue();
                     }
+                    // The row is built and marshalled to the UI thread outside the lock, so a UI
+                    // thread that logs meanwhile does not wait on a worker that waits on it.
+                    PutInrow(lepc);
                 }
             }
         }

@@ -1,0 +1,71 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using IconTextColumn;
+using log4net;
+using log4netextensions;
+using Xunit;
+
+namespace Tests
+{
+    public class GridTests
+    {
+        [Fact]
+        public void LoggingFromTheWindowsThreadAddsRows()
+        {
+            Form window = new Form();
+            DataGridView grid = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false };
+            grid.Columns.Add("Time", "Time");
+            grid.Columns.Add(new DataGridViewImageColumn());
+            for (int i = 2; i < 13; i++)
+                grid.Columns.Add("Column" + i, "");
+            window.Controls.Add(grid);
+            UI.Show(window);
+
+            DataGridViewAppender appender = new DataGridViewAppender();
+            UI.Run(window, () => appender.DataGridView = grid);
+            string repository = Guid.NewGuid().ToString();
+            log4net.Config.BasicConfigurator.Configure(LogManager.CreateRepository(repository), appender);
+            ILog logger = LogManager.GetLogger(repository, "Grid");
+            ManualResetEvent logged = new ManualResetEvent(false);
+
+            window.BeginInvoke(new Action(() =>
+            {
+                logger.Info("one");
+                logger.Warn("two");
+                logger.Error("three");
+                logged.Set();
+            }));
+
+            Assert.True(logged.WaitOne(10000), "logging from the window's thread hung");
+            Wait.Until(() => grid.Rows.Count == 3, "three rows");
+            UI.Run(window, () =>
+            {
+                Assert.Equal(new[] { "one", "two", "three" }, grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[2].Value));
+                Assert.Equal("WARN", grid.Rows[1].Cells[1].Tag);
+                window.Close();
+            });
+        }
+
+        [Fact]
+        public void IconTextColumnPaints()
+        {
+            Form window = new Form();
+            DataGridView grid = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false };
+            // Mono's InheritedStyle of a column does not take the grid's font and colours.
+            grid.Columns.Add(new DataGridViewIconTextColumn { DefaultCellStyle = grid.DefaultCellStyle.Clone() });
+            grid.Rows.Add(new StyledMessage("Careful", StyledMessage.MessageTypeEnum.WARN));
+            window.Controls.Add(grid);
+            UI.Show(window);
+
+            UI.Run(window, () =>
+            {
+                using (Bitmap picture = new Bitmap(grid.Width, grid.Height))
+                    grid.DrawToBitmap(picture, new Rectangle(0, 0, grid.Width, grid.Height));
+                window.Close();
+            });
+        }
+    }
+}
