@@ -24,7 +24,7 @@ namespace Tests
                 RedirectStandardOutput = true,
                 StandardOutputEncoding = Encoding.UTF8
             });
-            process.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (codes) codes.Add(e.Data); };
+            process.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (codes) codes.Add(e.Data.Trim()); };
             process.BeginOutputReadLine();
             Wait.Until(() => File.Exists("/tmp/scriptlink_" + PipeName), "the game's pipe");
         }
@@ -35,9 +35,10 @@ namespace Tests
                 return codes.Contains(Code);
         }
 
-        public int Id
+        /// <summary>Sends a signal to the game, e.g. STOP to make it hang and CONT to resume it.</summary>
+        public void Signal(string Name)
         {
-            get { return process.Id; }
+            Process.Start("kill", "-" + Name + " " + process.Id).WaitForExit();
         }
 
         public void Dispose()

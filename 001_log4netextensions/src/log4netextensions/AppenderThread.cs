@@ -193,8 +193,9 @@ namespace log4netextensions {
                     return 0;
                 } else {
                     // Invoke blocks the worker until the UI thread has added the row, so rows
-                    // appear in queue order.
-                    _DGView.Invoke(new AddRowDel(_DGView.Rows.Add), row);
+                    // appear in queue order; the checks above run again there, since the grid
+                    // may be disposed before the call gets its turn.
+                    _DGView.Invoke(new AddRowDel(AddRow), row);
                 };
             } else {
                 _DGView.Rows.Add(row);
