@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using BarGraphColumn;
 using IconTextColumn;
 using log4net;
 using log4netextensions;
@@ -13,7 +14,7 @@ namespace Tests
     public class GridTests
     {
         [Fact]
-        public void LoggingFromTheWindowsThreadAddsRows()
+        public void LoggingFromTheWindowsThreadAddsRowsInTheLoggersColours()
         {
             Form window = new Form();
             DataGridView grid = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false };
@@ -29,13 +30,15 @@ namespace Tests
             string repository = Guid.NewGuid().ToString();
             log4net.Config.BasicConfigurator.Configure(LogManager.CreateRepository(repository), appender);
             ILog logger = LogManager.GetLogger(repository, "Grid");
+            ILog other = LogManager.GetLogger(repository, "Other");
+            appender.SetLoggerColor(Color.Blue, logger);
             ManualResetEvent logged = new ManualResetEvent(false);
 
             window.BeginInvoke(new Action(() =>
             {
                 logger.Info("one");
                 logger.Warn("two");
-                logger.Error("three");
+                other.Error("three");
                 logged.Set();
             }));
 
@@ -45,18 +48,25 @@ namespace Tests
             {
                 Assert.Equal(new[] { "one", "two", "three" }, grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[2].Value));
                 Assert.Equal("WARN", grid.Rows[1].Cells[1].Tag);
+                Assert.Equal(Color.Blue, grid.Rows[1].Cells[2].Style.ForeColor);
+                Assert.Equal(SystemColors.WindowText, grid.Rows[2].Cells[2].Style.ForeColor);
                 window.Close();
             });
         }
 
         [Fact]
-        public void IconTextColumnPaints()
+        public void IconTextAndBarGraphColumnsPaintScaleAndSortBySeverity()
         {
             Form window = new Form();
-            DataGridView grid = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false };
+            DataGridView grid = new GridExample.SortCompareGrid { Dock = DockStyle.Fill, AllowUserToAddRows = false };
             // Mono's InheritedStyle of a column does not take the grid's font and colours.
-            grid.Columns.Add(new DataGridViewIconTextColumn { DefaultCellStyle = grid.DefaultCellStyle.Clone() });
-            grid.Rows.Add(new StyledMessage("Careful", StyledMessage.MessageTypeEnum.WARN));
+            DataGridViewIconTextColumn messages = new DataGridViewIconTextColumn { DefaultCellStyle = grid.DefaultCellStyle.Clone() };
+            DataGridViewBarGraphColumn counts = new DataGridViewBarGraphColumn { DefaultCellStyle = grid.DefaultCellStyle.Clone() };
+            grid.Columns.Add(messages);
+            grid.Columns.Add(counts);
+            grid.Rows.Add(new StyledMessage("Failed", StyledMessage.MessageTypeEnum.ERROR), 3);
+            grid.Rows.Add(new StyledMessage("Checked", StyledMessage.MessageTypeEnum.DEBUG), 10);
+            grid.Rows.Add(new StyledMessage("Careful", StyledMessage.MessageTypeEnum.WARN), 7);
             window.Controls.Add(grid);
             UI.Show(window);
 
@@ -64,6 +74,10 @@ namespace Tests
             {
                 using (Bitmap picture = new Bitmap(grid.Width, grid.Height))
                     grid.DrawToBitmap(picture, new Rectangle(0, 0, grid.Width, grid.Height));
+                Assert.Equal(10, counts.MaxValue);
+
+                grid.Sort(messages, System.ComponentModel.ListSortDirection.Ascending);
+                Assert.Equal(new[] { "Checked", "Careful", "Failed" }, grid.Rows.Cast<DataGridViewRow>().Select(row => ((StyledMessage)row.Cells[0].Value).Message));
                 window.Close();
             });
         }
