@@ -43,8 +43,14 @@ namespace Tests
 
         public void Dispose()
         {
-            if (!process.HasExited)
+            try
+            {
                 process.Kill();
+            }
+            catch (SystemException)
+            {
+                // It has exited, as it does when the client disconnects.
+            }
             process.WaitForExit();
         }
     }
