@@ -43,7 +43,8 @@ namespace Tests
                 File.AppendAllText(ReportFile, "Error in expression <a/0|#|> Error position: <|#|> Error Zero divisor\n");
                 Wait.Until(() => parser.ScriptErrorCollection.Count == 1, "the first error");
                 File.AppendAllText(ReportFile, "Error in expression <b c|#|> Error position: <|#|c> Error Missing ;\n");
-                Wait.Until(() => parser.ScriptErrorCollection.Count == 2, "the second error");
+                // The event follows the error's addition to the collection, so wait for the event.
+                Wait.Until(() => raised.Count == 2, "the second error");
             }
             finally
             {
