@@ -58,9 +58,9 @@ namespace Tests
         public void IconTextAndBarGraphColumnsPaintScaleAndSortBySeverity()
         {
             Form window = new Form();
-            DataGridView grid = new GridExample.SortCompareGrid { Dock = DockStyle.Fill, AllowUserToAddRows = false };
+            ClickableGrid grid = new ClickableGrid { Dock = DockStyle.Fill, AllowUserToAddRows = false };
             // Mono's InheritedStyle of a column does not take the grid's font and colours.
-            DataGridViewIconTextColumn messages = new DataGridViewIconTextColumn { DefaultCellStyle = grid.DefaultCellStyle.Clone() };
+            DataGridViewIconTextColumn messages = new DataGridViewIconTextColumn { DefaultCellStyle = grid.DefaultCellStyle.Clone(), SortMode = DataGridViewColumnSortMode.Automatic };
             DataGridViewBarGraphColumn counts = new DataGridViewBarGraphColumn { DefaultCellStyle = grid.DefaultCellStyle.Clone() };
             grid.Columns.Add(messages);
             grid.Columns.Add(counts);
@@ -76,10 +76,21 @@ namespace Tests
                     grid.DrawToBitmap(picture, new Rectangle(0, 0, grid.Width, grid.Height));
                 Assert.Equal(10, counts.MaxValue);
 
-                grid.Sort(messages, System.ComponentModel.ListSortDirection.Ascending);
+                grid.ClickHeader(messages);
                 Assert.Equal(new[] { "Checked", "Careful", "Failed" }, grid.Rows.Cast<DataGridViewRow>().Select(row => ((StyledMessage)row.Cells[0].Value).Message));
+                grid.ClickHeader(messages);
+                Assert.Equal(new[] { "Failed", "Careful", "Checked" }, grid.Rows.Cast<DataGridViewRow>().Select(row => ((StyledMessage)row.Cells[0].Value).Message));
                 window.Close();
             });
+        }
+
+        /// <summary>The example's grid, with a click on a column header as the grid receives it from the mouse.</summary>
+        private class ClickableGrid : GridExample.SortCompareGrid
+        {
+            public void ClickHeader(DataGridViewColumn column)
+            {
+                OnColumnHeaderMouseClick(new DataGridViewCellMouseEventArgs(column.Index, -1, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)));
+            }
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.ComponentModel;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace GridExample
@@ -14,7 +15,8 @@ namespace GridExample
     {
         public override void Sort(DataGridViewColumn dataGridViewColumn, ListSortDirection direction)
         {
-            int sign = direction == ListSortDirection.Ascending ? 1 : -1;
+            SortOrder order = direction == ListSortDirection.Ascending ? SortOrder.Ascending : SortOrder.Descending;
+            int sign = order == SortOrder.Ascending ? 1 : -1;
             Sort(new RowComparer((row1, row2) =>
             {
                 DataGridViewSortCompareEventArgs e = new DataGridViewSortCompareEventArgs(dataGridViewColumn,
@@ -22,6 +24,11 @@ namespace GridExample
                 OnSortCompare(e);
                 return sign * e.SortResult;
             }));
+            // Sort(IComparer) leaves the grid with no sorted column. Record the column and its order,
+            // as the grid's own Sort does, so that the next click on its header reverses the order.
+            typeof(DataGridView).GetField("sortedColumn", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(this, dataGridViewColumn);
+            typeof(DataGridView).GetField("sortOrder", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(this, order);
+            dataGridViewColumn.HeaderCell.SortGlyphDirection = order;
         }
 
         private class RowComparer : IComparer
