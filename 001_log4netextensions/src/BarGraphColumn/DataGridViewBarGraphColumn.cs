@@ -34,10 +34,10 @@ namespace BarGraphColumn {
             Decimal barw = v;
 
             DataGridViewBarGraphColumn col = (DataGridViewBarGraphColumn)OwningColumn;
-            // MaxValue is computed only once; later rows larger than it draw bars past the
-            // available width, and a maximum of 0 divides by zero.
             col.CalcMaxValue();
-            long MaxWValue = col.MaxValue;
+            // A zero is drawn as 1, so the scale reaches at least 1 and a column of zeros divides
+            // by 1, not by 0.
+            long MaxWValue = Math.Max(col.MaxValue, 1);
             Font f = col.InheritedStyle.Font;
             SizeF numbersize = graphics.MeasureString(MaxWValue.ToString(), f);
             // The space left for the bar after room for the widest number and 6 pixels of padding,
@@ -77,17 +77,26 @@ namespace BarGraphColumn {
         }
 
         /// <summary>
-        /// Reads the cell at DisplayIndex, which only matches this column while DisplayIndex equals
-        /// Index.
+        /// Computed again after rows are added, removed or changed; a DBNull cell counts as 0.
         /// </summary>
         public void CalcMaxValue() {
             if (needsRecalc) {
-                int ghost = this.DisplayIndex;
+                int ghost = this.Index;
+                this.MaxValue = 0;
                 for (int i = 0; i < this.DataGridView.Rows.Count; i++) {
                     DataGridViewRow row = this.DataGridView.Rows[i];
-                    this.MaxValue = Math.Max(MaxValue, Convert.ToInt64(row.Cells[ghost].Value));
+                    this.MaxValue = Math.Max(MaxValue, Convert.IsDBNull(row.Cells[ghost].Value) ? 0 : Convert.ToInt64(row.Cells[ghost].Value));
                 }
                 needsRecalc = false;
+            }
+        }
+
+        protected override void OnDataGridViewChanged() {
+            base.OnDataGridViewChanged();
+            if (this.DataGridView != null) {
+                this.DataGridView.RowsAdded += (sender, e) => needsRecalc = true;
+                this.DataGridView.RowsRemoved += (sender, e) => needsRecalc = true;
+                this.DataGridView.CellValueChanged += (sender, e) => needsRecalc = true;
             }
         }
     }

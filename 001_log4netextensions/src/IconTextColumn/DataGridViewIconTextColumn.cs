@@ -167,12 +167,16 @@ namespace IconTextColumn {
             // size and text offset when not resizing.
             SizeF mlineSizef = graphics.MeasureString("One lineg", font);
 
+            // The loaded icon and its resized copy are released once drawn.
             if (show && doResizeImage) {
-                graphics.DrawImage(resizeImage(img, new Size(cellBounds.Height - 8, cellBounds.Height - 8)), cellBounds.X + 1, cellBounds.Y + 4);
+                using (System.Drawing.Image icon = resizeImage(img, new Size(cellBounds.Height - 8, cellBounds.Height - 8)))
+                    graphics.DrawImage(icon, cellBounds.X + 1, cellBounds.Y + 4);
             }
             if (show && !doResizeImage) {
-                graphics.DrawImage(resizeImage(img, new Size(Convert.ToInt32(mlineSizef.Height), Convert.ToInt32(mlineSizef.Height))), cellBounds.X + 1, cellBounds.Y + 4);
+                using (System.Drawing.Image icon = resizeImage(img, new Size(Convert.ToInt32(mlineSizef.Height), Convert.ToInt32(mlineSizef.Height))))
+                    graphics.DrawImage(icon, cellBounds.X + 1, cellBounds.Y + 4);
             }
+            if (img != null) img.Dispose();
 
             PointF ptDraw;
 
@@ -204,8 +208,8 @@ namespace IconTextColumn {
                 String[] rows = vs.Message.Split(new char[2] { '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries);
                 int ix = rows[0].Length;
                 // Removes one character at a time until text plus " (...)" fits within w minus a
-                // small margin; each step measures the string again.
-                while (szf.Width > (w - 2.1)) {
+                // small margin, or no character is left; each step measures the string again.
+                while (szf.Width > (w - 2.1) && ix >= 0) {
                     text = rows[0].Substring(0, ix).Trim() + " (...)";
                     szf = graphics.MeasureString(text, font);
                     ix -= 1;
@@ -216,21 +220,21 @@ namespace IconTextColumn {
             StringFormat drawFormat = new StringFormat();
             drawFormat.FormatFlags = StringFormatFlags.LineLimit;
 
-            drawFormat.LineAlignment = StringAlignment.Near;
-            // Right or centre alignment is applied to LineAlignment (vertical) and Middle or
-            // Bottom to Alignment (horizontal), the reverse of the names.
+            drawFormat.Alignment = StringAlignment.Near;
+            // Right or centre alignment is applied to Alignment (horizontal) and Middle or Bottom
+            // to LineAlignment (vertical).
             if (cellStyle.Alignment == DataGridViewContentAlignment.BottomRight || cellStyle.Alignment == DataGridViewContentAlignment.MiddleRight || cellStyle.Alignment == DataGridViewContentAlignment.TopRight) {
-                drawFormat.LineAlignment = StringAlignment.Far;
+                drawFormat.Alignment = StringAlignment.Far;
             }
             if (cellStyle.Alignment == DataGridViewContentAlignment.BottomCenter || cellStyle.Alignment == DataGridViewContentAlignment.MiddleCenter || cellStyle.Alignment == DataGridViewContentAlignment.TopCenter) {
-                drawFormat.LineAlignment = StringAlignment.Center;
-            }
-            drawFormat.Alignment = StringAlignment.Near;
-            if (cellStyle.Alignment == DataGridViewContentAlignment.MiddleCenter || cellStyle.Alignment == DataGridViewContentAlignment.MiddleLeft || cellStyle.Alignment == DataGridViewContentAlignment.MiddleRight) {
                 drawFormat.Alignment = StringAlignment.Center;
             }
+            drawFormat.LineAlignment = StringAlignment.Near;
+            if (cellStyle.Alignment == DataGridViewContentAlignment.MiddleCenter || cellStyle.Alignment == DataGridViewContentAlignment.MiddleLeft || cellStyle.Alignment == DataGridViewContentAlignment.MiddleRight) {
+                drawFormat.LineAlignment = StringAlignment.Center;
+            }
             if (cellStyle.Alignment == DataGridViewContentAlignment.BottomCenter || cellStyle.Alignment == DataGridViewContentAlignment.BottomLeft || cellStyle.Alignment == DataGridViewContentAlignment.BottomRight) {
-                drawFormat.Alignment = StringAlignment.Far;
+                drawFormat.LineAlignment = StringAlignment.Far;
             }
 
             // The text colour comes from the column style, not from the cell's own ForeColor.
@@ -238,11 +242,12 @@ namespace IconTextColumn {
             using (SolidBrush cellForeBrush = new SolidBrush(myForeColor)) {
                 graphics.DrawString(text, font, cellForeBrush, mlct, drawFormat);
             };
+            drawFormat.Dispose();
             if (!this.ToolTipSet) {
                 this.ToolTipText = String.Format("{0}{1}", tooltiptext, vs.Message).ToString();
             }
-            col.DataGridView.SuspendLayout();
-            col.DataGridView.FindForm().SuspendLayout();
+            col.DataGridView.ResumeLayout();
+            col.DataGridView.FindForm().ResumeLayout();
             col.SetSortingEvent();
 
         }
@@ -377,15 +382,14 @@ namespace IconTextColumn {
         }
 
         /// <summary>
-        /// Computed once; rows added later do not change MaxLength. The loop reads the cell at
-        /// DisplayIndex, which only matches this column while DisplayIndex equals Index.
+        /// Computed once; rows added later do not change MaxLength. An empty cell counts as 0.
         /// </summary>
         public void CalcMaxLength() {
             if (needsRecalc) {
-                int ghost = this.DisplayIndex;
+                int ghost = this.Index;
                 for (int i = 0; i < this.DataGridView.Rows.Count; i++) {
                     DataGridViewRow row = this.DataGridView.Rows[i];
-                    this.MaxLength = Math.Max(MaxLength, row.Cells[ghost].Value.ToString().Length);
+                    this.MaxLength = Math.Max(MaxLength, Convert.ToString(row.Cells[ghost].Value).Length);
                 }
                 needsRecalc = false;
             }

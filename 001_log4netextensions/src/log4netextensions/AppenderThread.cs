@@ -194,8 +194,12 @@ namespace log4netextensions {
                 } else {
                     // Invoke blocks the worker until the UI thread has added the row, so rows
                     // appear in queue order; the checks above run again there, since the grid
-                    // may be disposed before the call gets its turn.
-                    _DGView.Invoke(new AddRowDel(AddRow), row);
+                    // may be disposed before the call gets its turn. A grid closed since the
+                    // checks makes Invoke throw, and the row is dropped.
+                    try {
+                        _DGView.Invoke(new AddRowDel(AddRow), row);
+                    } catch (InvalidOperationException) {
+                    }
                 };
             } else {
                 _DGView.Rows.Add(row);

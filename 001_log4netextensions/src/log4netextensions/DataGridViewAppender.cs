@@ -76,10 +76,12 @@ namespace log4netextensions {
         }
 
         /// <summary>
-        /// Adds to the list without taking the Append lock.
+        /// Adds to the list under the lock that Append takes while it reads the list.
         /// </summary>
         public void SetLoggerColor(System.Drawing.Color col, ILog logger) {
-            LoggerColors.Add(new LoggerColorStruct(logger.Logger.Name, col));
+            lock (this) {
+                LoggerColors.Add(new LoggerColorStruct(logger.Logger.Name, col));
+            }
         }
 
         /// <summary>
