@@ -1,3 +1,6 @@
+using System.Globalization;
+using System.Linq;
+using System.Threading;
 using ArmaLibToNet;
 using Xunit;
 
@@ -20,6 +23,16 @@ namespace Tests
             Assert.Equal("hint 'a'", new ArmaGenericType("{hint 'a'}").ParseCode());
             Assert.True(new ArmaGenericType("TRUE").ParseBoolean());
             Assert.Equal("1.5", new ArmaGenericType(1.5).GetData());
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("1.5", new ArmaGenericType(1.5, ArmaGenericType.ArmaType.Number).GetData());
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
             Assert.True(new ArmaGenericType("scalar bool array string 0xe0ffffef").IsNil);
             Assert.False(new ArmaGenericType("").IsNil);
             Assert.Throws<ArmaLibException>(() => new ArmaGenericType("abc").ParseNumber());
@@ -46,6 +59,14 @@ namespace Tests
                 new ArmaGenericType(true) });
             Assert.Equal("[\"a\", {hint 'a'}, true]", mixed.GetData());
             Assert.Equal(ArmaArray.ArmaArrayType.Mixed, mixed.GetArrayArmaType());
+            // Values made from the game's text keep their type: numbers and arrays are not quoted.
+            Assert.Equal("[5, [1, 2]]", new ArmaArray(new[] { new ArmaGenericType("5"), new ArmaGenericType(new ArmaArray(new double[] { 1, 2 })) }).GetData());
+
+            ArmaArray empty = new ArmaArray(new double[0]);
+            Assert.Equal("[]", empty.GetData());
+            Assert.Equal("[]", new ArmaArray(new ArmaGenericType[0]).GetData());
+            Assert.Empty(empty.ParseNumberArray());
+            Assert.Equal(ArmaArray.ArmaArrayType.Arrays, empty.GetArrayArmaType());
         }
 
         [Fact]
@@ -60,6 +81,10 @@ namespace Tests
             Assert.Equal(new double[] { 1, 2 }, inner[0].ParseNumberArray());
             Assert.Equal(ArmaArray.ArmaArrayType.Booleans, inner[1].GetArrayArmaType());
             Assert.Throws<System.Exception>(() => new ArmaArray("[1, 2]").ParseArrayOfArrays());
+
+            ArmaArray many = new ArmaArray(Enumerable.Repeat(new ArmaArray(new double[] { 1 }), 201).ToArray());
+            Assert.Equal(201, many.ParseArrayOfArrays().Length);
+            Assert.Equal(201, many.ParseMixedArray().Length);
         }
     }
 }

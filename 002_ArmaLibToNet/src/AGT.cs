@@ -72,11 +72,16 @@ namespace ArmaLibToNet
         public ArmaGenericType(string Data)
         {
             Raw = Data;
+            // The type is worked out from the text, e.g. "5" is a Number, so an ArmaArray built
+            // from this value does not quote it; an empty text keeps the default.
+            if (!string.IsNullOrEmpty(Data))
+                GetArmaType();
         }
 
         public ArmaGenericType(ArmaArray Data)
         {
             Raw = Data.GetData();
+            TypeThis = ArmaType.Array;
         }
 
         public ArmaGenericType(bool Data)
@@ -125,9 +130,9 @@ namespace ArmaLibToNet
                     TypeThis = ArmaType.Code;
                     break;
                 case ArmaType.Number:
-                    // Data.ToString() uses the current culture, so this can write a comma as the
-                    // decimal mark, unlike the double constructor.
-                    Raw = Data.ToString();
+                    // Invariant culture writes a dot as the decimal mark, as the double constructor
+                    // does.
+                    Raw = Convert.ToString(Data, CultureInfo.InvariantCulture);
                     TypeThis = ArmaType.Number;
                     break;
                 case ArmaType.String:
@@ -345,8 +350,8 @@ namespace ArmaLibToNet
                     myStr = myStr + "false, ";
             }
             // Removes the trailing ", ": [true, false] gives "[true, false]". An empty input
-            // leaves only "[", and the cut then yields "]".
-            Raw = myStr.Substring(0, myStr.Length - 2) + "]";
+            // leaves only "[", which is kept, and gives "[]".
+            Raw = myStr.Substring(0, Math.Max(myStr.Length - 2, 1)) + "]";
         }
 
         public ArmaArray(string[] Strings)
@@ -358,7 +363,7 @@ namespace ArmaLibToNet
                 // not escaped.
                 myStr = myStr + '\"' + b + "\", ";
             }
-            Raw = myStr.Substring(0, myStr.Length - 2) + "]";
+            Raw = myStr.Substring(0, Math.Max(myStr.Length - 2, 1)) + "]";
         }
 
         public ArmaArray(ArmaArray[] Arrays)
@@ -368,7 +373,7 @@ namespace ArmaLibToNet
             {
                 myStr = myStr + a.GetData() + ", ";
             }
-            Raw = myStr.Substring(0, myStr.Length - 2) + "]";
+            Raw = myStr.Substring(0, Math.Max(myStr.Length - 2, 1)) + "]";
         }
 
         public ArmaArray(double[] Numbers)
@@ -379,7 +384,7 @@ namespace ArmaLibToNet
                 // Invariant culture keeps decimal marks from clashing with the ", " separator.
                 myStr = myStr + n.ToString(CultureInfo.InvariantCulture.NumberFormat) + ", ";
             }
-            Raw = myStr.Substring(0, myStr.Length - 2) + "]";
+            Raw = myStr.Substring(0, Math.Max(myStr.Length - 2, 1)) + "]";
         }
 
         public ArmaArray(ArmaGenericType[] Data)
@@ -419,7 +424,7 @@ namespace ArmaLibToNet
                 }
                 Raw += ", ";
             }
-            Raw = Raw.Substring(0, Raw.Length - 2) + "]";
+            Raw = Raw.Substring(0, Math.Max(Raw.Length - 2, 1)) + "]";
         }
         #endregion
 
@@ -430,7 +435,7 @@ namespace ArmaLibToNet
                 string s = Raw.Substring(1, Raw.Length - 2);
                 // Splitting on every comma works only for flat arrays; each item is parsed with
                 // invariant culture, and spaces around it are allowed by the default number style.
-                string[] arr = s.Split(',');
+                string[] arr = s.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
                 double[] darr = new double[arr.Count()];
                 for (int i = 0; i < arr.Count(); i++)
@@ -450,7 +455,7 @@ namespace ArmaLibToNet
         public bool[] ParseBooleanArray()
         {
             string s = Raw.Substring(1, Raw.Length - 2);
-            string[] arr = s.Split(',');
+            string[] arr = s.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
             bool[] darr = new bool[arr.Count()];
             for (int i = 0; i < arr.Count(); i++)            
@@ -471,7 +476,7 @@ namespace ArmaLibToNet
         public string[] ParseStringArray()
         {
             string s = Raw.Substring(1, Raw.Length - 2).Trim();
-            string[] arr = s.Split(',');
+            string[] arr = s.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < arr.Count(); i++)
             {
                 // Each item is trimmed, since items after the first start with the space after
@@ -489,7 +494,7 @@ namespace ArmaLibToNet
         public string[] ParseCodeArray()
         {
             string s = Raw.Substring(1, Raw.Length - 2);
-            return s.Split(',');
+            return s.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         public ArmaArray[] ParseArrayOfArrays()
@@ -503,8 +508,8 @@ namespace ArmaLibToNet
                 int open = 0;
                 string cll = "";
                 char currChar;
-                // Holds at most 200 top-level items; more overflows the index.
-                string[] arrayArrays = new string[200];
+                // One place per item: there is one more item than top-level commas at the most.
+                string[] arrayArrays = new string[s.Count(c => c == ',') + 1];
                 int currArray = 0;
                 for (x = 0; x < s.Length; x++)
                 {
@@ -547,7 +552,7 @@ namespace ArmaLibToNet
         public ArmaGenericType[] ParseObjectArray()
         {
             string s = Raw.Substring(1, Raw.Length - 2);
-            string[] arr = s.Split(',');
+            string[] arr = s.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
             ArmaGenericType[] gar = new ArmaGenericType[arr.Count()];
             for (int i = 0; i < arr.Count(); i++)
@@ -564,15 +569,15 @@ namespace ArmaLibToNet
         public ArmaGenericType[] ParseMixedArray()
         {
             string s = Raw.Substring(1, Raw.Length - 2);
-            // Same bracket-depth split as ParseArrayOfArrays, with the same 200-item limit;
-            // without nested arrays a plain comma split is used.
+            // Same bracket-depth split as ParseArrayOfArrays; without nested arrays a plain comma
+            // split is used.
             if (s.IndexOf('[') >= 0)
             {
                 int x;
                 int open = 0;
                 string cll = "";
                 char currChar;
-                string[] arrayArrays = new string[200];
+                string[] arrayArrays = new string[s.Count(c => c == ',') + 1];
                 int currArray = 0;
                 for (x = 0; x < s.Length; x++)
                 {
@@ -610,7 +615,8 @@ namespace ArmaLibToNet
             }
             else
             {
-                string[] arrayArrays = s.Split(',');
+                // Empty items are dropped, so "[]" has no items, as in every parse of this class.
+                string[] arrayArrays = s.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
                 ArmaGenericType[] genericArrays = new ArmaGenericType[arrayArrays.Count()];
                 for (int i = 0; i < arrayArrays.Count(); i++)

@@ -105,16 +105,17 @@ namespace ArmaLibToNet
         private string _ServerName = ".";
 
         /// <summary>
-        /// Static, so all instances share one pipe handle and one read buffer.
+        /// Each instance has its own pipe handle and read buffer, so links to different pipes
+        /// do not mix.
         /// </summary>
-        private static IntPtr pipe;
+        private IntPtr pipe;
         private static EventWaitHandle wh = new AutoResetEvent(false);
 
         private bool _IsConnected;                       
         
         private Thread MessageThread;
-        private static volatile string StringRead;
-        private static volatile string[] StringsRead;
+        private volatile string StringRead;
+        private volatile string[] StringsRead;
         private volatile bool _MessageLoopRunning;
         private volatile bool _AbortMessageLoop;
         #region Events
@@ -284,7 +285,7 @@ namespace ArmaLibToNet
             }
 
             // Reading on another thread gives a timeout on a blocking ReadFile; a timeout of 0 or
-            // less blocks without limit.
+            // less blocks without limit. Nothing read within the timeout throws TimeoutException.
             if (TimeOutInMilliSeconds > 0)
             {
                 Thread AsyncReaderThread = new Thread(new ThreadStart(AsyncRead));
@@ -294,6 +295,8 @@ namespace ArmaLibToNet
                 if (AsyncReaderThread.IsAlive)
                     AsyncReaderThread.Abort();
                 AsyncReaderThread = null;
+                if (StringRead == null)
+                    throw new TimeoutException("Nothing was read within " + TimeOutInMilliSeconds + " ms.");
             }
             else
                 AsyncRead();
@@ -404,10 +407,9 @@ namespace ArmaLibToNet
             byte[] bLeftThisMessage = new byte[256];            
             while (Kernel32Exposure.PeekNamedPipe(pipe, null, 0, null, bAvail, bLeftThisMessage) && !_AbortMessageLoop)
             {
-                // Only the low 16 bits of the counts are read, so a message of 65536 bytes or more
-                // is seen at the wrong size.
+                // The message's count is read as the 32-bit number it is.
                 UInt16 avail = BitConverter.ToUInt16(bAvail, 0);                
-                UInt32 thismsgleft = BitConverter.ToUInt16(bLeftThisMessage, 0);
+                UInt32 thismsgleft = BitConverter.ToUInt32(bLeftThisMessage, 0);
                 if (thismsgleft > 0)
                 {
                     string msg = SyncRead(thismsgleft);                    
@@ -430,10 +432,14 @@ namespace ArmaLibToNet
                     {
                         if (mwnd != null)
                         {
-                            // Throws on the loop thread instead of raising the event into a window
-                            // that is being disposed.
-                            if (mwnd.Disposing)
-                                throw new Exception("Error while transfering message from pipe. Target window is disposing.");
+                            // A window that is being or has been disposed takes no more messages:
+                            // the pipe is closed and the loop ends as if aborted.
+                            if (mwnd.Disposing || mwnd.IsDisposed)
+                            {
+                                Disconnect();
+                                _AbortMessageLoop = true;
+                                break;
+                            }
                             else
                                 mwnd.Invoke(new OnMessageEventDel(OnMessageEvent), new MessageEventArgs(thismsg, thismsg.Length, rdate));
                         }
@@ -452,9 +458,8 @@ namespace ArmaLibToNet
                 string message = (IsConnected) ? "Server (Arma) disconnected. Disconnecting and exiting message loop." : "Disconnected and exiting message loop.";
                 if (mwnd != null)
                 {
-                    if (mwnd.Disposing)
-                        throw new Exception("Error while disconnecting from pipe. Target window is disposing.");
-                    else
+                    // A disposed window gets no event; the pipe is closed all the same.
+                    if (!mwnd.Disposing && !mwnd.IsDisposed)
                         mwnd.Invoke(new OnDisconnectEventDel(OnDisconnectEvent), new DisconnectEventArgs(message, DateTime.Now));
                 }
                 else
@@ -485,8 +490,9 @@ namespace ArmaLibToNet
             byte[] data = new byte[BytesToRead];
             byte[] bytesRead = new byte[10];
             Kernel32Exposure.ReadFile(pipe, data, BytesToRead, bytesRead, 0);
-            // Uses the system's ANSI code page, whereas Write sends UTF-8.
-            return Encoding.Default.GetString(data, 0, BitConverter.ToInt16(bytesRead, 0)).Trim();
+            // Uses the system's ANSI code page, whereas Write sends UTF-8. The count is a 32-bit
+            // number, as a message can be longer than 32767 bytes.
+            return Encoding.Default.GetString(data, 0, BitConverter.ToInt32(bytesRead, 0)).Trim();
         }
         #endregion
 

@@ -49,14 +49,16 @@ static char *trim(char *s)
 
 static void read_mission(const char *file)
 {
-    char buffer[4096];
+    char *buffer = NULL;
+    size_t size = 0;
     FILE *f = fopen(file, "r");
 
     if (!f) {
         perror(file);
         exit(1);
     }
-    while (fgets(buffer, sizeof buffer, f) && line_count < 1000) {
+    /* Lines of any length, so that a message can be longer than any buffer of the client. */
+    while (getline(&buffer, &size, f) > 0 && line_count < 1000) {
         char *s = trim(buffer), *arrow = strstr(s, " => ");
         struct line *l = &lines[line_count];
 
@@ -73,6 +75,7 @@ static void read_mission(const char *file)
         }
         line_count++;
     }
+    free(buffer);
     fclose(f);
 }
 
