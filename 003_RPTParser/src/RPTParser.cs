@@ -155,6 +155,7 @@ namespace RPTParser
             if (FS.Length > 10485760) //10 mb
                 Logger.Warn("Arma report file is large, over 10 mb!");
             
+            string Rest = "";
             while (!ExitMonitor)
             {
                 // This is set on every pass, so Monitoring becomes true only after the stream is
@@ -169,19 +170,23 @@ namespace RPTParser
                 if (FS.Length > FS.Position)
                 {
                     // Reads at most 1024 bytes per poll. A larger backlog is handled over several
-                    // polls, and an entry that straddles two chunks is parsed as two separate
-                    // pieces.
+                    // polls; the part after the last line break waits for the rest of its line,
+                    // so that each entry is parsed whole, on its own line.
                     int read = FS.Read(buffer, 0, 1024);
                     // Decoding uses the system ANSI code page. A multi-byte character cut at the
                     // 1024 byte boundary decodes wrongly.
-                    string data = Encoding.Default.GetString(buffer, 0, read);
+                    string data = Rest + Encoding.Default.GetString(buffer, 0, read);
+                    Rest = data.Substring(data.LastIndexOf('\n') + 1);
 
-                    Parse(data);
+                    foreach (string line in data.Substring(0, data.Length - Rest.Length).Split('\n'))
+                        if (line.Trim().Length > 0)
+                            Parse(line);
                 }
             }
 
             // Reached only when ExitMonitor ends the loop. If an exception ends the thread,
             // Monitoring stays true and the stream is not closed.
+            FS.Close();
             _monitoring = false;
         }
 
@@ -192,8 +197,7 @@ namespace RPTParser
         /// <param name="Data"></param>
         private void Parse(string Data)
         {
-            // Only the start of the chunk is tested, so an error entry that is not at the start of
-            // a chunk is logged as information.
+            // Data is one line of the report, so an error entry starts it.
             if (Data.Trim().Length > 20 && Data.Trim().Substring(0, 20) == "Error in expression ")
             {
                 #region Error Found!
@@ -203,12 +207,17 @@ namespace RPTParser
                 // 3 - The Description
 
                 int StartIndex1 = Data.IndexOf("<");
-                // Every later search starts from the previous match, so a chunk that has the
-                // prefix but lacks any '<' or '>' in this order gives a -1 index and the Substring
-                // calls throw, stopping the monitor thread.
-                int EndIndex1 = Data.IndexOf(">", StartIndex1);
-                int StartIndex2 = Data.IndexOf("<", EndIndex1);
-                int EndIndex2 = Data.IndexOf(">", StartIndex2);
+                // Every later search starts from the previous match. A line that has the prefix
+                // but lacks any '<' or '>' in this order is no error that can be read, and is
+                // logged as information.
+                int EndIndex1 = StartIndex1 < 0 ? -1 : Data.IndexOf(">", StartIndex1);
+                int StartIndex2 = EndIndex1 < 0 ? -1 : Data.IndexOf("<", EndIndex1);
+                int EndIndex2 = StartIndex2 < 0 ? -1 : Data.IndexOf(">", StartIndex2);
+                if (EndIndex2 < 0)
+                {
+                    Logger.Info(Data);
+                    return;
+                }
 
                 // The slices take only the text between the brackets. For "Error in expression
                 // <a/0|#|> Error position: <|#|> Error Zero divisor", Expression is "a/0|#|",
