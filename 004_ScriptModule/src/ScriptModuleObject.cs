@@ -331,8 +331,8 @@ namespace ScriptModule
                     Old = new VariableHistoryEntry(new ArmaGenericType(""));
                 }
 
-                // The new entry must be stored before the thread starts, because
-                // ValueChangeEventAsync reads CurrentHistoryEntry for the new value.
+                // The new entry goes to the thread with the old one, so the event reports the
+                // value of this update even when a later update has already replaced it.
                 CurrentHistoryEntry = new VariableHistoryEntry(NewValue);
                 // Each update starts its own thread, so handlers run off the caller's thread and,
                 // when updates follow closely, in no fixed order. A handler that touches controls
@@ -340,7 +340,7 @@ namespace ScriptModule
                 ParameterizedThreadStart pts = new ParameterizedThreadStart(this.ValueChangeEventAsync);
                 Thread th = new Thread(pts);
                 th.Name = "ValueChangedThread (" + VarName + ") for " + Owner.ToString();
-                th.Start(new object[] { Old, IObj });
+                th.Start(new object[] { Old, IObj, CurrentHistoryEntry });
             }
             catch (System.Exception e)
             {
@@ -391,7 +391,7 @@ namespace ScriptModule
 
         /// <summary>
         /// Runs on the thread started in Update. The parameter must be an object array holding the
-        /// old entry first and the interaction second.
+        /// old entry first, the interaction second and the new entry third.
         /// </summary>
         private void ValueChangeEventAsync(object param)
         {
@@ -400,10 +400,10 @@ namespace ScriptModule
                 object[] items = (object[])param;
                 VariableHistoryEntry Old = (VariableHistoryEntry)items[0];
                 Interaction i = (Interaction)items[1];
-                // The new value is read from CurrentHistoryEntry when this thread runs, not when
-                // Update was called, so a later Update that has already finished can make NewValue
-                // show a later value than the one that raised this event.
-                OnVarValueChangedEvent(new VarWatchValueChangeArgs(_varname, Old.Value, CurrentHistoryEntry.Value, _creator, i, this));
+                VariableHistoryEntry New = (VariableHistoryEntry)items[2];
+                // A watch that no handler listens to is updated without an event.
+                if (VarValueChangedEvent != null)
+                    OnVarValueChangedEvent(new VarWatchValueChangeArgs(_varname, Old.Value, New.Value, _creator, i, this));
             }
             catch (System.Exception e)
             {
@@ -465,8 +465,8 @@ namespace ScriptModule
                 VarValueChangedEvent(this, e);
             else
             {
-                // Raising the event with no handler attached throws. From the asynchronous path
-                // this shows the message box and then rethrows on the background thread.
+                // Raising the event with no handler attached throws; the asynchronous path raises
+                // it only when a handler is attached.
                 throw new Exception("A eventhandler for the VarValueChangedEvent has not been set.");
             }
         }
