@@ -13,6 +13,7 @@ namespace ScriptModuleDemo
 		private TabPage TabPage2;
 		private TabPage TabPage3;
 		private Interaction FirstInteraction;
+		private VarWatch EventVar;
 		
 		public ScriptModuleDemo()
 		{
@@ -79,10 +80,12 @@ namespace ScriptModuleDemo
 				var UnitArray = UnitsInPlayerGroup.ParseArrayOfArrays()[0].ParseObjectArray();
 				InteractionObj.ExecuteCodeAndReturn(UnitArray[1] +  " groupchat 'something'", 10);
 			
-				// Every mission start adds a new watch and handler, so repeated starts produce
-				// repeated damage messages.
-				VarWatch EventVar = AddWatch("damage player");
-				EventVar.VarValueChangedEvent += MyVariable_VarValueChangedEvent;
+				// The first mission start adds the watch and its handler, so later starts do not
+				// repeat the damage message.
+				if (EventVar == null) {
+					EventVar = AddWatch("damage player");
+					EventVar.VarValueChangedEvent += MyVariable_VarValueChangedEvent;
+				}
 			} catch (Exception ex) {
 				throw ex;
 			}

@@ -7,6 +7,7 @@ namespace SMTest
     {
         private SMTest _Interface;
         private ScriptModule.Interaction _IObj;
+        private ScriptModule.VarWatch _DamageWatch;
 
         public SMT(SMTest ParentClass)
         {
@@ -62,10 +63,13 @@ namespace SMTest
                 if (isnil.IsNil)
                     _Interface.Logger.Debug("ISNIL!");
 
-                // Every call adds another watch with its own handler, so each mission start adds
-                // one more message per damage change.
-                ScriptModule.VarWatch vw = _Interface.AddWatch("damage player");
-                vw.VarValueChangedEvent += new EventHandler<ScriptModule.VarWatch.VarWatchValueChangeArgs>(vw_VarValueChangedEvent);
+                // The first call adds the watch and its handler, so later mission starts do not
+                // repeat the message per damage change.
+                if (_DamageWatch == null)
+                {
+                    _DamageWatch = _Interface.AddWatch("damage player");
+                    _DamageWatch.VarValueChangedEvent += new EventHandler<ScriptModule.VarWatch.VarWatchValueChangeArgs>(vw_VarValueChangedEvent);
+                }
             }
             catch (Exception ex) 
             {
