@@ -81,11 +81,11 @@ namespace BarGraphColumn {
         /// </summary>
         public void CalcMaxValue() {
             if (needsRecalc) {
-                int ghost = this.Index;
+                int columnIndex = this.Index;
                 this.MaxValue = 0;
                 for (int i = 0; i < this.DataGridView.Rows.Count; i++) {
                     DataGridViewRow row = this.DataGridView.Rows[i];
-                    this.MaxValue = Math.Max(MaxValue, Convert.IsDBNull(row.Cells[ghost].Value) ? 0 : Convert.ToInt64(row.Cells[ghost].Value));
+                    this.MaxValue = Math.Max(MaxValue, Convert.IsDBNull(row.Cells[columnIndex].Value) ? 0 : Convert.ToInt64(row.Cells[columnIndex].Value));
                 }
                 needsRecalc = false;
             }

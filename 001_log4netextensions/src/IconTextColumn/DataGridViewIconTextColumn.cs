@@ -81,7 +81,6 @@ namespace IconTextColumn {
             Size constraintSize) {
             Size cellSize = base.GetPreferredSize(graphics, cellStyle, rowIndex, constraintSize);
             DataGridViewIconTextColumn col = (DataGridViewIconTextColumn)this.OwningColumn;
-            long l = col.MaxLength;
             Font font = col.InheritedStyle.Font;
             StyledMessage sm = (StyledMessage)this.Value;
             SizeF sizef = graphics.MeasureString(sm.Message, font);
@@ -244,7 +243,7 @@ namespace IconTextColumn {
             };
             drawFormat.Dispose();
             if (!this.ToolTipSet) {
-                this.ToolTipText = String.Format("{0}{1}", tooltiptext, vs.Message).ToString();
+                this.ToolTipText = String.Format("{0}{1}", tooltiptext, vs.Message);
             }
             col.DataGridView.ResumeLayout();
             col.DataGridView.FindForm().ResumeLayout();
@@ -257,11 +256,9 @@ namespace IconTextColumn {
         /// </summary>
         public int LineCount(String source) {
             if (source != null) {
-                string TextToCount = source;
                 Regex r = new Regex("\n", RegexOptions.Multiline);
-                System.Text.RegularExpressions.MatchCollection mc = r.Matches(TextToCount);
-                int MCount = mc.Count + 1;
-                return MCount;
+                System.Text.RegularExpressions.MatchCollection mc = r.Matches(source);
+                return mc.Count + 1;
             } else {
                 return 0;
             }
@@ -314,8 +311,8 @@ namespace IconTextColumn {
             float nPercentW = 0;
             float nPercentH = 0;
 
-            nPercentW = ((float)size.Width / (float)sourceWidth);
-            nPercentH = ((float)size.Height / (float)sourceHeight);
+            nPercentW = ((float)size.Width / sourceWidth);
+            nPercentH = ((float)size.Height / sourceHeight);
 
             if (nPercentH < nPercentW)
                 nPercent = nPercentH;
@@ -327,13 +324,13 @@ namespace IconTextColumn {
             if (destWidth < 1) { destWidth = 1; }
             if (destHeight < 1) { destHeight = 1; }
             Bitmap b = new Bitmap(destWidth, destHeight);
-            Graphics g = Graphics.FromImage((System.Drawing.Image)b);
+            Graphics g = Graphics.FromImage(b);
             g.InterpolationMode = InterpolationMode.HighQualityBicubic;
 
             g.DrawImage(imgToResize, 0, 0, destWidth, destHeight);
             g.Dispose();
 
-            return (System.Drawing.Image)b;
+            return b;
         }
 
     }
@@ -386,10 +383,10 @@ namespace IconTextColumn {
         /// </summary>
         public void CalcMaxLength() {
             if (needsRecalc) {
-                int ghost = this.Index;
+                int columnIndex = this.Index;
                 for (int i = 0; i < this.DataGridView.Rows.Count; i++) {
                     DataGridViewRow row = this.DataGridView.Rows[i];
-                    this.MaxLength = Math.Max(MaxLength, Convert.ToString(row.Cells[ghost].Value).Length);
+                    this.MaxLength = Math.Max(MaxLength, Convert.ToString(row.Cells[columnIndex].Value).Length);
                 }
                 needsRecalc = false;
             }

@@ -134,7 +134,6 @@ namespace log4netextensions {
             LoggingEvent loggingEvent = lepc.loggingEvent;
             System.Drawing.Color Color = lepc.Color;
 
-            bool InvokeReq = _DGView.InvokeRequired;
             DataGridViewRow row = new DataGridViewRow();
             System.Drawing.Image img = null;
             string lvl = loggingEvent.Level.Name;
@@ -232,8 +231,8 @@ namespace log4netextensions {
             int sourceWidth = imgToResize.Width;
             int sourceHeight = imgToResize.Height;
 
-            float nPercentW = (float)size.Width / (float)sourceWidth;
-            float nPercentH = (float)size.Height / (float)sourceHeight;
+            float nPercentW = (float)size.Width / sourceWidth;
+            float nPercentH = (float)size.Height / sourceHeight;
             float nPercent = (nPercentH < nPercentW) ? nPercentH : nPercentW;
 
             int destWidth = (int)(sourceWidth * nPercent);

@@ -92,9 +92,7 @@ namespace log4netextensions {
         }
 
         public List<LoggerColorStruct> GetAllLoggerColors() {
-            List<LoggerColorStruct> logcols = new List<LoggerColorStruct>(LoggerColors);
-
-            return logcols;
+            return new List<LoggerColorStruct>(LoggerColors);
         }
 
         /// <summary>
