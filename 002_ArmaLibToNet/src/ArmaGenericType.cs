@@ -439,9 +439,8 @@ namespace ArmaLibToNet
 
                 double[] darr = new double[arr.Count()];
                 for (int i = 0; i < arr.Count(); i++)
-                {                    
-                    string val = arr[i];
-                    darr[i] = Double.Parse(val, CultureInfo.InvariantCulture.NumberFormat);
+                {
+                    darr[i] = Double.Parse(arr[i], CultureInfo.InvariantCulture.NumberFormat);
                 }
 
                 return darr;
@@ -506,7 +505,7 @@ namespace ArmaLibToNet
             {
                 int x;
                 int open = 0;
-                string cll = "";
+                string currItem = "";
                 char currChar;
                 // One place per item: there is one more item than top-level commas at the most.
                 string[] arrayArrays = new string[s.Count(c => c == ',') + 1];
@@ -523,24 +522,23 @@ namespace ArmaLibToNet
 
                     if (currChar == ',' && open == 0)
                     {
-                        arrayArrays[currArray] = cll.Trim();
-                        cll = "";
+                        arrayArrays[currArray] = currItem.Trim();
+                        currItem = "";
                         currArray++;
                     }
                     else
                     {
-                        cll += currChar;
+                        currItem += currChar;
                     }
                 }
 
-                arrayArrays[currArray] = cll.Trim();
+                arrayArrays[currArray] = currItem.Trim();
                 currArray++;
 
                 ArmaArray[] arrays = new ArmaArray[currArray];
                 for (x = 0; x < currArray; x++)
                 {
-                    string raw = arrayArrays[x].Trim();
-                    arrays[x] = new ArmaArray(raw);
+                    arrays[x] = new ArmaArray(arrayArrays[x].Trim());
                 }
 
                 return arrays;
@@ -557,8 +555,7 @@ namespace ArmaLibToNet
             ArmaGenericType[] gar = new ArmaGenericType[arr.Count()];
             for (int i = 0; i < arr.Count(); i++)
             {
-                string currRaw = arr[i];
-                gar[i] = new ArmaGenericType(currRaw);
+                gar[i] = new ArmaGenericType(arr[i]);
                 // Every item is marked Object whatever its text is.
                 gar[i].TypeThis = ArmaGenericType.ArmaType.Object;
             }
@@ -575,7 +572,7 @@ namespace ArmaLibToNet
             {
                 int x;
                 int open = 0;
-                string cll = "";
+                string currItem = "";
                 char currChar;
                 string[] arrayArrays = new string[s.Count(c => c == ',') + 1];
                 int currArray = 0;
@@ -591,24 +588,23 @@ namespace ArmaLibToNet
 
                     if (currChar == ',' && open == 0)
                     {
-                        arrayArrays[currArray] = cll.Trim();
-                        cll = "";
+                        arrayArrays[currArray] = currItem.Trim();
+                        currItem = "";
                         currArray++;
                     }
                     else
                     {
-                        cll += currChar;
+                        currItem += currChar;
                     }
                 }
 
-                arrayArrays[currArray] = cll.Trim();
+                arrayArrays[currArray] = currItem.Trim();
                 currArray++;
 
                 ArmaGenericType[] genericArrays = new ArmaGenericType[currArray];
                 for (x = 0; x < currArray; x++)
                 {
-                    string raw = arrayArrays[x].Trim();
-                    genericArrays[x] = new ArmaGenericType(raw);
+                    genericArrays[x] = new ArmaGenericType(arrayArrays[x].Trim());
                 }
 
                 return genericArrays;
@@ -621,8 +617,7 @@ namespace ArmaLibToNet
                 ArmaGenericType[] genericArrays = new ArmaGenericType[arrayArrays.Count()];
                 for (int i = 0; i < arrayArrays.Count(); i++)
                 {
-                    string raw = arrayArrays[i].Trim();
-                    genericArrays[i] = new ArmaGenericType(raw);
+                    genericArrays[i] = new ArmaGenericType(arrayArrays[i].Trim());
                 }
 
                 return genericArrays;

@@ -408,7 +408,6 @@ namespace ArmaLibToNet
             while (Kernel32Exposure.PeekNamedPipe(pipe, null, 0, null, bAvail, bLeftThisMessage) && !_AbortMessageLoop)
             {
                 // The message's count is read as the 32-bit number it is.
-                UInt16 avail = BitConverter.ToUInt16(bAvail, 0);                
                 UInt32 thismsgleft = BitConverter.ToUInt32(bLeftThisMessage, 0);
                 if (thismsgleft > 0)
                 {
@@ -426,8 +425,7 @@ namespace ArmaLibToNet
                     }
 
                     // All messages from one read get the same timestamp.
-                    DateTime rdate = new DateTime();
-                    rdate = DateTime.Now;
+                    DateTime rdate = DateTime.Now;
                     foreach (string thismsg in msgs)
                     {
                         if (mwnd != null)
