@@ -172,7 +172,7 @@ namespace RPTParser
                     // Reads at most 1024 bytes per poll. A larger backlog is handled over several
                     // polls; the part after the last line break waits for the rest of its line,
                     // so that each entry is parsed whole, on its own line.
-                    int read = FS.Read(buffer, 0, 1024);
+                    int read = FS.Read(buffer, 0, buffer.Length);
                     // Decoding uses the system ANSI code page. A multi-byte character cut at the
                     // 1024 byte boundary decodes wrongly.
                     string data = Rest + Encoding.Default.GetString(buffer, 0, read);
