@@ -337,8 +337,7 @@ namespace ScriptModule
                 // Each update starts its own thread, so handlers run off the caller's thread and,
                 // when updates follow closely, in no fixed order. A handler that touches controls
                 // has to marshal to the UI thread.
-                ParameterizedThreadStart pts = new ParameterizedThreadStart(this.ValueChangeEventAsync);
-                Thread th = new Thread(pts);
+                Thread th = new Thread(new ParameterizedThreadStart(this.ValueChangeEventAsync));
                 th.Name = "ValueChangedThread (" + VarName + ") for " + Owner.ToString();
                 th.Start(new object[] { Old, IObj, CurrentHistoryEntry });
             }
@@ -356,15 +355,9 @@ namespace ScriptModule
         {
             try
             {
-                VariableHistoryEntry Old;
                 if (CurrentHistoryEntry != null)
                 {
-                    Old = new VariableHistoryEntry(CurrentHistoryEntry);
                     _oldvalues.Add(CurrentHistoryEntry);
-                }
-                else
-                {
-                    Old = new VariableHistoryEntry(new ArmaGenericType(""));
                 }
 
                 CurrentHistoryEntry = new VariableHistoryEntry(NewValue);
