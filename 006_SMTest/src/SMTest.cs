@@ -31,8 +31,8 @@ namespace SMTest
             // The array size must match the number of entries filled in below, or the host sees a
             // null property.
             _UserProperties = new ScriptModule_UserProperty[2];
-            _UserProperties[0] = new ScriptModule_UserProperty("Setting number 1", "Setting1", "Blahablaha blaha.", (object)("Some text"), "Some text");
-            _UserProperties[1] = new ScriptModule_UserProperty("Setting number 2", "Setting2", "Blahablaha blaha.", (object)("Some other text"), "Some other text");
+            _UserProperties[0] = new ScriptModule_UserProperty("Setting number 1", "Setting1", "Blahablaha blaha.", "Some text", "Some text");
+            _UserProperties[1] = new ScriptModule_UserProperty("Setting number 2", "Setting2", "Blahablaha blaha.", "Some other text", "Some other text");
         }
 
         private void CreateTabPages()
