@@ -268,25 +268,25 @@ namespace IconTextColumn {
         /// String.Substring(i, 2) never equals the one-character "\n", so only Environment.NewLine
         /// pairs are counted, and a break at index 0 is skipped.
         /// </summary>
-        public int CountLines(String String) {
+        public int CountLines(String source) {
             /* Search line feed */
-            int RecPointer = 0;
-            if (String.LastIndexOf("\n") > 0) {
-                for (int i = 0; i < (String.Length - 1); i++) {
-                    if (String.Substring(i, 2) == "\n") {
-                        RecPointer++;
+            int breakCount = 0;
+            if (source.LastIndexOf("\n") > 0) {
+                for (int i = 0; i < (source.Length - 1); i++) {
+                    if (source.Substring(i, 2) == "\n") {
+                        breakCount++;
                     }
                 }
             }
             /* Search for vbCrLf */
-            if (String.LastIndexOf(Environment.NewLine) > 0) {
-                for (int i = 0; i < (String.Length - 1); i++) {
-                    if (String.Substring(i, 2) == Environment.NewLine) {
-                        RecPointer++;
+            if (source.LastIndexOf(Environment.NewLine) > 0) {
+                for (int i = 0; i < (source.Length - 1); i++) {
+                    if (source.Substring(i, 2) == Environment.NewLine) {
+                        breakCount++;
                     }
                 }
             }
-            return RecPointer;
+            return breakCount;
         }
 
         public override object ParseFormattedValue(object formattedValue,
